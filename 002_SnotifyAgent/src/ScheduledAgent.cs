@@ -5,13 +5,7 @@ using Microsoft.Phone.Info;
 using Snotify.Common.Services;
 using System.IO.IsolatedStorage;
 using Snotify.Common;
-using Snotify.Common.Models;
-using Snotify.Common.Helpers;
-using Snotify.Common.StorageService;
 using Snotify.Common.Services.SilentHoursServices;
-using Snotify.Common.Services.NotificationServices;
-using Snotify.Common.Services.UpdateProfileServices;
-using Snotify.Common.ExtentionMethods;
 using Snotify.Common.Services.SettingsStorageService;
 
 namespace Snotify.Agent

@@ -13,7 +13,7 @@ namespace Snotify.Common
     /// </summary>
     public class Log
     {
-        private const string LOG_DIR = "Logs\\";
+        private const string LOG_DIR = "Logs/";
 
         private static readonly object LockObject = new object();
         private const int MAXNUMBEROFLOGFILES = 10;
@@ -83,7 +83,7 @@ namespace Snotify.Common
 
                 if (!storage.DirectoryExists(LOG_DIR))
                 {
-                    storage.CreateDirectory(LOG_DIR.Trim('\\'));
+                    storage.CreateDirectory(LOG_DIR.Trim('/'));
                 }
 
                 // Names begin with the date so that sorting names sorts files by day; Identifier
@@ -94,7 +94,7 @@ namespace Snotify.Common
                 if (storage.FileExists(fileName))
                 {
                     _currentLogStream = storage.OpenFile(fileName, 
-                        FileMode.Append, FileAccess.ReadWrite);
+                        FileMode.Open, FileAccess.ReadWrite);
                     // Moves past the existing content so new lines are appended.
                     _currentLogStream.Position = _currentLogStream.Length;
                 }
@@ -291,6 +291,9 @@ namespace Snotify.Common
     {
         Error = 0,
         Normal = 1,
+        Debug = 1,
+        Information = 1,
+        Development = 1,
         Verbose = 2
     }
 }

@@ -61,6 +61,7 @@ namespace Snotify.Common.Services.SettingsStorageService
 
         public static void RestoreDefaults()
         {
+            _settings = Settings.Default;
         }
 
         /// <summary>

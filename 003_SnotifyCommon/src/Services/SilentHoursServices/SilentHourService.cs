@@ -117,13 +117,14 @@ namespace Snotify.Common.Services.SilentHoursServices
                 {
                     // Time of day elapsed since midnight.
                     var now = DateTime.Now - DateTime.Today;
-                    var waitUntill = settings.From - now;
+                    // The coming change is the start at From, or the end at To when silentNow is
+                    // false.
+                    var waitUntill = (silentNow ? settings.From : settings.To) - now;
                     // From already passed today, so count to tomorrow's From; e.g. now 23:00, From
                     // 22:00 gives -1h, becoming 23h.
                     if (waitUntill < TimeSpan.Zero)
                         waitUntill = TimeSpan.FromHours(24) + waitUntill;
-                    // The wait is computed to From even when the coming change is the end at To,
-                    // so it is capped to the run window.
+                    // Capped to the run window.
                     if (waitUntill > maxWaitTime)
                     {
                         Log.Write(DeviceLogLevel.Error, tag + ": " + waitUntill + " 长于 " + maxWaitTime);
