@@ -16,7 +16,7 @@ namespace Snotify.Tests
         public void PeriodicRunMutesAChannelInItsQuietHoursSavesAndCompletes()
         {
             var current = SettingsStorageService.Current;
-            current.Email = new SilentHourSettings { Enabled = true, From = Host.Clock(-3600), To = Host.Clock(3600), Silent = false };
+            current.Email = SilentHourTests.EmailHours(-3600, 3600, false).Email;
             current.IM = new SilentHourSettings();
             new SoundService().Email = true;
 

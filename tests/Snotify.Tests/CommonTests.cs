@@ -62,7 +62,7 @@ namespace Snotify.Tests
             Assert.False(Hours(false, "22:00", "06:00").IsSilentHour(day.AddHours(23)));
         }
 
-        private static Settings EmailHours(double fromSeconds, double toSeconds, bool silent)
+        internal static Settings EmailHours(double fromSeconds, double toSeconds, bool silent)
         {
             var settings = new Settings();
             settings.Email = new SilentHourSettings { Enabled = true, From = Host.Clock(fromSeconds), To = Host.Clock(toSeconds), Silent = silent };
@@ -153,7 +153,7 @@ namespace Snotify.Tests
             Host.RunAgent(dataHome);
             var store = Host.Store(dataHome);
             File.WriteAllText(Path.Combine(store, "Settings.xml"), "not settings");
-            var backup = EmailQuietNow();
+            var backup = SilentHourTests.EmailHours(-3600, 3600, false);
             using (var file = File.Create(Path.Combine(store, "Settings.bak")))
             {
                 new DataContractSerializer(typeof(Settings)).WriteObject(file, backup);
@@ -162,13 +162,6 @@ namespace Snotify.Tests
             var output = Host.RunAgent(dataHome);
 
             Assert.Contains("ControlPanel\\Sounds\\E-mail\\Disabled = 1", output);
-        }
-
-        internal static Settings EmailQuietNow()
-        {
-            var settings = Settings.Default;
-            settings.Email = new SilentHourSettings { Enabled = true, From = Host.Clock(-3600), To = Host.Clock(3600) };
-            return settings;
         }
 
         [Fact]
