@@ -24,8 +24,8 @@ namespace Snotify
             base.OnNavigatedTo(e);
 
             // Skipped on back navigation so the page keeps its existing Settings and data context
-            // instead of reloading them.
-            if (e.NavigationMode != System.Windows.Navigation.NavigationMode.Back)
+            // instead of reloading them; a new instance after tombstoning has none, so it loads.
+            if (e.NavigationMode != System.Windows.Navigation.NavigationMode.Back || Settings == null)
             {
                 // Throws if the query string has no Mode key; a Mode other than Email, IM or Toast
                 // leaves Settings null and SetControls then fails.

@@ -56,14 +56,16 @@ namespace Snotify.Common
 
         public static Log Get()
         {
-            // The null check happens outside the lock, so two threads arriving at once could each
-            // build an instance.
+            // Checked again inside the lock, so two threads arriving at once build one instance.
             if (_log == null)
             {
                 lock (LockObject)
                 {
-                    RemoveOldLogFiles();
-                    _log = new Log();
+                    if (_log == null)
+                    {
+                        RemoveOldLogFiles();
+                        _log = new Log();
+                    }
                 }
             }
 
@@ -237,7 +239,7 @@ namespace Snotify.Common
 
         public string ReadLogFile(string logFile)
         {
-            lock (this)
+            lock (LockObject)
             {
                 var storage = IsolatedStorageFile.GetUserStoreForApplication();
 
