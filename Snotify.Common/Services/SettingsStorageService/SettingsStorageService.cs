@@ -34,15 +34,15 @@ namespace Snotify.Common.Services.SettingsStorageService
                 {
                     using (var file = storage.OpenFile(SETTINGS_STORAGE_KEY, FileMode.Create))
                     {
-                        var turbineUserProfileJson = new DataContractSerializer(typeof(Settings));
-                        turbineUserProfileJson.WriteObject(file, Current);
+                        var serializer = new DataContractSerializer(typeof(Settings));
+                        serializer.WriteObject(file, Current);
                     }
                     // The backup is written after the primary, so if writing the primary fails
                     // midway the previous backup is still on disk.
                     using (var file = storage.OpenFile(SETTINGS_STORAGE_BACKUP_KEY, FileMode.Create))
                     {
-                        var turbineUserProfileJson = new DataContractSerializer(typeof(Settings));
-                        turbineUserProfileJson.WriteObject(file, Current);
+                        var serializer = new DataContractSerializer(typeof(Settings));
+                        serializer.WriteObject(file, Current);
                     }
                 }
             }
@@ -91,7 +91,7 @@ namespace Snotify.Common.Services.SettingsStorageService
         {
             using (var storage = IsolatedStorageFile.GetUserStoreForApplication())
             {
-                var turbineUserProfileJson = new DataContractSerializer(typeof(Settings));
+                var serializer = new DataContractSerializer(typeof(Settings));
 
                 // Up to ten passes, each trying the primary and then the backup file.
                 for (int i = 0; i < 10; i++)
@@ -102,14 +102,14 @@ namespace Snotify.Common.Services.SettingsStorageService
                         {
                             using (var file = storage.OpenFile(SETTINGS_STORAGE_KEY, FileMode.Open))
                             {
-                                var readTurbineUserProfileJson = turbineUserProfileJson.ReadObject(file) as Settings;
+                                var loadedSettings = serializer.ReadObject(file) as Settings;
                                 // A primary that deserializes to something other than Settings
                                 // stops all retries and returns null, so the backup is not
                                 // consulted.
-                                if (readTurbineUserProfileJson == null)
+                                if (loadedSettings == null)
                                     break;
 
-                                return readTurbineUserProfileJson;
+                                return loadedSettings;
                             }
                         }
                     }
@@ -127,7 +127,7 @@ namespace Snotify.Common.Services.SettingsStorageService
                             {
                                 // A backup that exists but fails to cast returns null straight
                                 // away rather than retrying.
-                                return turbineUserProfileJson.ReadObject(file) as Settings;
+                                return serializer.ReadObject(file) as Settings;
                             }
                         }
                     }

@@ -41,15 +41,15 @@ namespace Snotify.Common.Services.SettingsStorageService
                 return false;
 
             // From later than To means the window wraps past midnight.
-            var t = From > To;
-            var x = time - time.Date;
+            var wrapsMidnight = From > To;
+            var timeOfDay = time - time.Date;
 
             // e.g. 22:00:00 - 06:00:00
-            if (t)
-                return x <= To || x >= From;
+            if (wrapsMidnight)
+                return timeOfDay <= To || timeOfDay >= From;
 
             // e.g. 01:00:00 - 06:00:00
-            return x >= From && x <= To;
+            return timeOfDay >= From && timeOfDay <= To;
         }
     }
 }

@@ -27,7 +27,7 @@ namespace Snotify.Common.Services.SilentHoursServices
         /// </summary>
         public void Run(TimeSpan maxWaitTime)
         {
-            Log.Write(DeviceLogLevel.Normal, string.Format("SilentHourService.Run() - Started"));
+            Log.Write(DeviceLogLevel.Normal, "SilentHourService.Run() - Started");
 
             var allThreads = new List<Thread>();
             var emailThread = new Thread(x =>
@@ -96,30 +96,28 @@ namespace Snotify.Common.Services.SilentHoursServices
             if (settings.Enabled && settings.From != settings.To)
             {
                 var currentSilent = settings.Silent;
-                // Despite the names, silentAfter is the state for the current moment and silentNow
-                // is the state after maxWaitTime.
-                var silentAfter = settings.IsSilentHour(DateTime.Now);
-                var silentNow = settings.IsSilentHour(DateTime.Now.Add(maxWaitTime));
+                var silentNow = settings.IsSilentHour(DateTime.Now);
+                var silentAfter = settings.IsSilentHour(DateTime.Now.Add(maxWaitTime));
                 Log.Write(DeviceLogLevel.Normal,
                           string.Format(tag +
-                                        ": S.Silent={0}, S.Enabled={1}, S.From={2}, S.To={3}, SilentAfter={4}, SilentNow={5}, MaxWait={6}",
+                                        ": S.Silent={0}, S.Enabled={1}, S.From={2}, S.To={3}, SilentNow={4}, SilentAfter={5}, MaxWait={6}",
                                         settings.Silent, settings.Enabled,
-                                        settings.From, settings.To, silentAfter, silentNow, maxWaitTime));
+                                        settings.From, settings.To, silentNow, silentAfter, maxWaitTime));
 
                 // The stored state is stale for the current time, so switch immediately without
                 // waiting.
-                if (currentSilent != silentAfter)
+                if (currentSilent != silentNow)
                 {
-                    settings.Silent = silentAfter;
+                    settings.Silent = silentNow;
                     changeState = true;
                 }
-                else if (currentSilent != silentNow)
+                else if (currentSilent != silentAfter)
                 {
                     // Time of day elapsed since midnight.
                     var now = DateTime.Now - DateTime.Today;
-                    // The coming change is the start at From, or the end at To when silentNow is
+                    // The coming change is the start at From, or the end at To when silentAfter is
                     // false.
-                    var waitUntill = (silentNow ? settings.From : settings.To) - now;
+                    var waitUntill = (silentAfter ? settings.From : settings.To) - now;
                     // From already passed today, so count to tomorrow's From; e.g. now 23:00, From
                     // 22:00 gives -1h, becoming 23h.
                     if (waitUntill < TimeSpan.Zero)
@@ -153,7 +151,7 @@ namespace Snotify.Common.Services.SilentHoursServices
                     }
 
                     Log.Write(DeviceLogLevel.Normal, tag + ": 等待完成!");
-                    settings.Silent = silentNow;
+                    settings.Silent = silentAfter;
                     changeState = true;
                 }
             }
