@@ -148,13 +148,13 @@ namespace Snotify
         private void btnStartAgent_Click(object sender, RoutedEventArgs e)
         {
             SettingsStorageService.Save();
-            ScheduledActionService.LaunchForTest("Snotify.Agent", TimeSpan.Zero);
+            ScheduledActionService.LaunchForTest(Constants.PERIODIC_AGENT_NAME, TimeSpan.Zero);
         }
 
         private void btnStartResourceIntAgent_Click(object sender, RoutedEventArgs e)
         {
             SettingsStorageService.Save();
-            ScheduledActionService.LaunchForTest("Snotify.Agent.ResourceIntensive", TimeSpan.Zero);
+            ScheduledActionService.LaunchForTest(Constants.RESOURCE_INTENSIVE_AGENT_NAME, TimeSpan.Zero);
         }
 
         private void tbEmail_Click(object sender, RoutedEventArgs e)

@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using Microsoft.Phone.Scheduler;
 using Snotify.Common;
+using Snotify.Common.Services;
 
 namespace Snotify.Services
 {
@@ -28,15 +29,15 @@ namespace Snotify.Services
 				// removed before being added again.
 				ClearCurrentSchedules();
 
-				PeriodicTask task = new PeriodicTask("Snotify.Agent") { Description = "设置一个时间表,应用程序将在每天给定的时间段内自动关闭电子邮件和通知消息." };
+				PeriodicTask task = new PeriodicTask(Constants.PERIODIC_AGENT_NAME) { Description = "设置一个时间表,应用程序将在每天给定的时间段内自动关闭电子邮件和通知消息." };
 				// Fourteen days out, matching the longest expiry these tasks are given; the
 				// reminder is meant to get the app restarted before then.
-				task.ExpirationTime = DateTime.Now.AddDays(14);
+				task.ExpirationTime = DateTime.Now.AddDays(Constants.AGENT_MAX_SCHEDUE);
 				ScheduledActionService.Add(task);
 
-				ResourceIntensiveTask resourceIntensiveTask = new ResourceIntensiveTask("Snotify.Agent.ResourceIntensive")
+				ResourceIntensiveTask resourceIntensiveTask = new ResourceIntensiveTask(Constants.RESOURCE_INTENSIVE_AGENT_NAME)
 				{ Description = "设置一个时间表,应用程序将在每天给定的时间段自动转到电子邮件和通知消息." };
-				resourceIntensiveTask.ExpirationTime = DateTime.Now.AddDays(14);
+				resourceIntensiveTask.ExpirationTime = DateTime.Now.AddDays(Constants.AGENT_MAX_SCHEDUE);
 				ScheduledActionService.Add(resourceIntensiveTask);
 
 				UpdateReminder();
@@ -75,21 +76,21 @@ namespace Snotify.Services
 
 		private void ClearCurrentSchedules()
 		{
-			if (ScheduledActionService.Find("Snotify.Agent") != null)
-				ScheduledActionService.Remove("Snotify.Agent");
+			if (ScheduledActionService.Find(Constants.PERIODIC_AGENT_NAME) != null)
+				ScheduledActionService.Remove(Constants.PERIODIC_AGENT_NAME);
 
-			if (ScheduledActionService.Find("Snotify.Agent.ResourceIntensive") != null)
-				ScheduledActionService.Remove("Snotify.Agent.ResourceIntensive");
+			if (ScheduledActionService.Find(Constants.RESOURCE_INTENSIVE_AGENT_NAME) != null)
+				ScheduledActionService.Remove(Constants.RESOURCE_INTENSIVE_AGENT_NAME);
 
-			if (ScheduledActionService.Find("Snotify.Agent.Reminder") != null)
-				ScheduledActionService.Remove("Snotify.Agent.Reminder");
+			if (ScheduledActionService.Find(Constants.AGENT_REMINDER_NAME) != null)
+				ScheduledActionService.Remove(Constants.AGENT_REMINDER_NAME);
 
 		}
 
 		public AgentExitReason LastExitReason()
 		{
-			PeriodicTask agent = ScheduledActionService.Find("Snotify.Agent") as PeriodicTask;
-			ResourceIntensiveTask agentResourceIntensive = ScheduledActionService.Find("Snotify.Agent.ResourceIntensive") as ResourceIntensiveTask;
+			PeriodicTask agent = ScheduledActionService.Find(Constants.PERIODIC_AGENT_NAME) as PeriodicTask;
+			ResourceIntensiveTask agentResourceIntensive = ScheduledActionService.Find(Constants.RESOURCE_INTENSIVE_AGENT_NAME) as ResourceIntensiveTask;
 			AgentExitReason lastExitReason = AgentExitReason.None;
 
 			if (agent != null)
@@ -112,7 +113,7 @@ namespace Snotify.Services
 
 		private void UpdateReminder()
 		{
-			Reminder reminder = new Reminder("Snotify.Agent.Reminder");
+			Reminder reminder = new Reminder(Constants.AGENT_REMINDER_NAME);
 			reminder.Title = "后台任务";
 			reminder.Content = "点击这里启动 Snotify 应用程序.这需要重新排定后台代理.";
 
@@ -137,8 +138,8 @@ namespace Snotify.Services
 
 		public bool IsEnabled()
 		{
-			PeriodicTask agent = ScheduledActionService.Find("Snotify.Agent") as PeriodicTask;
-			ResourceIntensiveTask agentRessourceIntensive = ScheduledActionService.Find("Snotify.Agent.ResourceIntensive") as ResourceIntensiveTask;
+			PeriodicTask agent = ScheduledActionService.Find(Constants.PERIODIC_AGENT_NAME) as PeriodicTask;
+			ResourceIntensiveTask agentRessourceIntensive = ScheduledActionService.Find(Constants.RESOURCE_INTENSIVE_AGENT_NAME) as ResourceIntensiveTask;
 
 			// True only when both tasks exist and are enabled; the user can disable them from
 			// system settings.
