@@ -126,7 +126,7 @@ namespace Snotify
         private static string MemUsage()
         {
             // Bytes divided twice by 1024 give megabytes, e.g. 31457280 bytes becomes 30MB.
-            return string.Concat(DeviceStatus.ApplicationPeakMemoryUsage / 1024D / 1024D, "MB");
+            return DeviceStatus.ApplicationPeakMemoryUsage / 1024D / 1024D + "MB";
         }
 
         #region Phone application initialization

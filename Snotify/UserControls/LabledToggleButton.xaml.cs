@@ -43,7 +43,7 @@ namespace Snotify.UserControls
 
         public object LabelText
         {
-            get { return (object)GetValue(LabelTextProperty); }
+            get { return GetValue(LabelTextProperty); }
             set { SetValue(LabelTextProperty, value); }
         }
 
@@ -52,7 +52,7 @@ namespace Snotify.UserControls
 
         public object DescriptionText
         {
-            get { return (object)GetValue(DescriptionTextProperty); }
+            get { return GetValue(DescriptionTextProperty); }
             set { SetValue(DescriptionTextProperty, value); }
         }
 
@@ -68,7 +68,7 @@ namespace Snotify.UserControls
         /// </summary>
         public object Checked
         {
-            get { return (object)GetValue(CheckedProperty); }
+            get { return GetValue(CheckedProperty); }
             set { SetValue(CheckedProperty, value); }
         }
     }
